@@ -1,0 +1,12 @@
+using System;
+using System.Diagnostics;
+
+namespace Lansato.Launcher.Shared.Services.Interfaces
+{
+	public interface IExistingLauncherChecker
+	{
+		Process GetExistingLauncherProcessOrDefault(string launcherExe);
+
+		void WaitAlreadyRunningLauncherForExit(string launcherExe, TimeSpan timeout);
+	}
+}
