@@ -127,10 +127,10 @@ namespace Lansato.Launcher.Runner
 
 			var container = new CompositionContainer(catalog);
 
-			var loggerFactory = container.GetExport<ILoggerFactory>()?.Value;
-			var logger = loggerFactory.GetCurrentClassLogger<Program>();
 			try
 			{
+				var loggerFactory = container.GetExport<ILoggerFactory>()?.Value;
+				var logger = loggerFactory.GetCurrentClassLogger<Program>();
 				container.ComposeParts();
 			}
 			catch (CompositionException compositionException)
