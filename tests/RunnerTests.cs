@@ -76,6 +76,30 @@ namespace Lansato.Launcher.Runner.Tests
 		}
 
 		[Fact]
+		public void StartsLauncherWhenFoundOneExitsBeforeItsWindowIsChecked()
+		{
+			StartLauncher();
+			// The runner's display is stopped, so the runner waits there until the launcher is gone.
+			var display = Execute("Xvfb", "-displayfd 1 -nolisten tcp", redirect: true);
+			var number = display.StandardOutput.ReadLine();
+			Finish(Execute("kill", $"-STOP {display.Id}"));
+			var runner = Execute("mono", $"{_dir}/Lansato.Launcher.Runner.exe x", ("DISPLAY", ":" + number));
+			try
+			{
+				Assert.True(WaitFor(() => Log().Contains("(/4  \"x\")")));
+				Thread.Sleep(1000);
+				KillLaunchers();
+				Finish(Execute("kill", $"-CONT {display.Id}"));
+				Assert.Equal(0, Finish(runner));
+				Assert.True(WaitFor(() => Received().Contains("started: \"/4\" \"x\"")));
+			}
+			finally
+			{
+				display.Kill();
+			}
+		}
+
+		[Fact]
 		public void RollsStagedUpdateOnlyWhileNoLauncherRuns()
 		{
 			StartLauncher();

@@ -90,8 +90,13 @@ namespace Lansato.Launcher.Runner.Services
 				
 				if (isProcessNotResponsng)
 				{
-					_logger.Warn($"Kill existing launcher");
-					existingLauncherProcess.Kill();
+					// A launcher that exited during the wait needs no kill.
+					if (!existingLauncherProcess.HasExited)
+					{
+						_logger.Warn($"Kill existing launcher");
+						existingLauncherProcess.Kill();
+						existingLauncherProcess.WaitForExit();
+					}
 					StartLauncher(launcherExe, launcherWorkingDirectory, argumentsString);
 				}
 			}
