@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Lansato.Launcher.Shared.Logging.Interfaces;
 using Lansato.Launcher.Shared.Services;
 using Lansato.Launcher.Shared.Services.Exceptions;
@@ -51,8 +52,9 @@ namespace Lansato.Launcher.Runner.Services
 			var launcherExe = _folderStructureProvider.GetLauncherExeFilePath();
 			var launcherWorkingDirectory = Path.GetDirectoryName(launcherExe);
 			// Each argument is quoted and preceded by a space, e.g. ["a", "b c"] gives " \"a\" \"b
-			// c\"", so arguments containing spaces stay intact.
-			var argumentsString = args.Aggregate("", (a, s) => a + " " + $"\"{s}\"");
+			// c\"", so arguments containing spaces stay intact. Trailing backslashes are doubled so
+			// that they do not escape the closing quote.
+			var argumentsString = args.Aggregate("", (a, s) => a + " " + $"\"{Regex.Replace(s, @"\\+$", "$0$0")}\"");
 			// "/4" is always placed first, before the forwarded arguments.
 			argumentsString = $"{@"/4"} {argumentsString}";
 
