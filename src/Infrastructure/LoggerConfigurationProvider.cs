@@ -9,7 +9,7 @@ namespace Lansato.Launcher.Runner.Infrastructure
 	/// </summary>
 	[PartCreationPolicy(CreationPolicy.Shared)]
 	[Export(typeof(ILoggerConfigurationProvider))]
-	public class LoggerConfigurationProvider : Shared.Logging.Interfaces.ILoggerConfigurationProvider
+	public class LoggerConfigurationProvider : ILoggerConfigurationProvider
 	{
 		public string LogPath { get; }
 

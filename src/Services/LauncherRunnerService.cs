@@ -56,7 +56,7 @@ namespace Lansato.Launcher.Runner.Services
 			// that they do not escape the closing quote.
 			var argumentsString = args.Aggregate("", (a, s) => a + " " + $"\"{Regex.Replace(s, @"\\+$", "$0$0")}\"");
 			// "/4" is always placed first, before the forwarded arguments.
-			argumentsString = $"{@"/4"} {argumentsString}";
+			argumentsString = $"/4 {argumentsString}";
 
 			_logger.Trace($"Start running launcher with args ({argumentsString})..");
 
@@ -77,7 +77,7 @@ namespace Lansato.Launcher.Runner.Services
 				existingLauncherProcess.Refresh();
 				// The process counts as responsive only while it owns a window titled exactly
 				// "4game"; otherwise it is killed and restarted.
-				var isProcessNotResponsng = !new WindowsEnumerator(existingLauncherProcess.Id).Where(e => e.Title == "4game").ToList().Any();
+				var isProcessNotResponsng = !new WindowsEnumerator(existingLauncherProcess.Id).Where(e => e.Title == "4game").Any();
 				if (!isProcessNotResponsng)
 				{
 					var wokeUpResult = TryWakeUpLauncher(argumentsString);
@@ -95,7 +95,7 @@ namespace Lansato.Launcher.Runner.Services
 					// A launcher that exited during the wait needs no kill.
 					if (!existingLauncherProcess.HasExited)
 					{
-						_logger.Warn($"Kill existing launcher");
+						_logger.Warn("Kill existing launcher");
 						existingLauncherProcess.Kill();
 						existingLauncherProcess.WaitForExit();
 					}

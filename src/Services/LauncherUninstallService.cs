@@ -61,7 +61,7 @@ namespace Lansato.Launcher.Runner.Services
 				{
 					_logger.Error($"Running launcher process {info.Id} was found");
 					MessageBox.Show($"{launcherName} still running. Please close it and run uninstall.",
-						$"Uninstall error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+						"Uninstall error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					return false;
 				}
 
