@@ -55,10 +55,10 @@ namespace Lansato.Launcher.Runner
 			_logger = logger;
 			// The comparison is ordinal and case-sensitive, so "Uninstall" or any other first
 			// argument falls through to the normal run path with all arguments forwarded.
-			var isParse = args.Length > 0 && string.Equals(args[0], "uninstall");
+			var isUninstall = args.Length > 0 && string.Equals(args[0], "uninstall");
 			try
 			{
-				if (isParse)
+				if (isUninstall)
 				{
 					// Only the uninstall verb is declared, so the parser either maps to
 					// Options.Uninstall or reports errors, each logged as fatal with exit code 1.

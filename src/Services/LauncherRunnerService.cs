@@ -77,8 +77,8 @@ namespace Lansato.Launcher.Runner.Services
 				existingLauncherProcess.Refresh();
 				// The process counts as responsive only while it owns a window titled exactly
 				// "4game"; otherwise it is killed and restarted.
-				var isProcessNotResponsng = !new WindowsEnumerator(existingLauncherProcess.Id).Where(e => e.Title == "4game").Any();
-				if (!isProcessNotResponsng)
+				var isProcessNotResponding = !new WindowsEnumerator(existingLauncherProcess.Id).Where(e => e.Title == "4game").Any();
+				if (!isProcessNotResponding)
 				{
 					var wokeUpResult = TryWakeUpLauncher(argumentsString);
 					if (!wokeUpResult)
@@ -87,10 +87,10 @@ namespace Lansato.Launcher.Runner.Services
 					}
 					// A failed wake-up is treated the same as a missing window, so the process is
 					// killed and started again.
-					isProcessNotResponsng = !wokeUpResult;
+					isProcessNotResponding = !wokeUpResult;
 				}
 				
-				if (isProcessNotResponsng)
+				if (isProcessNotResponding)
 				{
 					// A launcher that exited during the wait needs no kill.
 					if (!existingLauncherProcess.HasExited)

@@ -56,10 +56,10 @@ namespace Lansato.Launcher.Runner.Services
 				_launcherStructureProvider.BaseDirectory = launcherInstallPath;
 
 				var launcherExe = _launcherStructureProvider.GetLauncherExeFilePath();
-				var info = _existingLauncherChecker.GetExistingLauncherProcessOrDefault(launcherExe);
-				if (info != null)
+				var existingLauncherProcess = _existingLauncherChecker.GetExistingLauncherProcessOrDefault(launcherExe);
+				if (existingLauncherProcess != null)
 				{
-					_logger.Error($"Running launcher process {info.Id} was found");
+					_logger.Error($"Running launcher process {existingLauncherProcess.Id} was found");
 					MessageBox.Show($"{launcherName} still running. Please close it and run uninstall.",
 						"Uninstall error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					return false;
